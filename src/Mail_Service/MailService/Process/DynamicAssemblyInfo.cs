@@ -32,10 +32,10 @@ namespace Mailservice
             try
             {
                 object bld;
-                if (dllName.IndexOf('\\') == -1)
+                if (dllName.IndexOf(System.IO.Path.DirectorySeparatorChar) == -1)
                 {
                     string StartupPath = System.Windows.Forms.Application.ExecutablePath;
-                    dllName = StartupPath.Substring(0, StartupPath.LastIndexOf("\\") + 1) + dllName;
+                    dllName = StartupPath.Substring(0, StartupPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1) + dllName;
                 }
 
                 Type dllType = System.Reflection.Assembly.LoadFile(dllName).GetType(className);
