@@ -189,7 +189,18 @@ namespace Mailservice
 
         public void CreateMailTable()
         {
-
+            try
+            {
+                string sql = "IF OBJECT_ID('tblMail') IS NULL CREATE TABLE tblMail (MAIL_ID BIGINT IDENTITY(1,1) PRIMARY KEY, " +
+                             "MAIL_STATUS SMALLINT NOT NULL DEFAULT 0, MAIL_TEMP_PROCESS BIT NOT NULL DEFAULT 0, MAIL_NO_OF_RETRY INT NULL DEFAULT 0, " +
+                             "MAIL_CREATED_DATE DATETIME NOT NULL DEFAULT getdate(), LastProcessedDate DATETIME NULL, AttachmentFiles NVARCHAR(2000) NULL)";
+                CommandText = sql;
+                this.ExecuteNonQuery();
+            }
+            catch (Exception e)
+            {
+                Logger.ErrorLog(e.Message, "MailProcess.Cs(CreateMailTable) " + " - " + m_dbConnection.DataSource);
+            }
         }
 
     }
