@@ -61,6 +61,11 @@ namespace Mailservice.Tests
             return (long)m_Mail.ExecuteQuery("SELECT MAX(MAIL_ID) FROM tblMail").Rows[0][0];
         }
 
+        private static long[] Ids(DataTable mails)
+        {
+            return mails.Rows.Cast<DataRow>().Select(r => (long)r["MAIL_ID"]).ToArray();
+        }
+
         private DataRow Mail(long id)
         {
             return m_Mail.FilterMaildetails("WHERE MAIL_ID=" + id).Rows[0];
@@ -100,7 +105,7 @@ namespace Mailservice.Tests
             Queue("MAIL_STATUS", "1");
             long older = Queue("MAIL_CREATED_DATE", "DATEADD(ss,-60,getdate())");
 
-            long[] due = m_Mail.GetAllActiveMails().Rows.Cast<DataRow>().Select(r => (long)r["MAIL_ID"]).ToArray();
+            long[] due = Ids(m_Mail.GetAllActiveMails());
             Assert.Equal(new[] { older, fresh, retriedLongAgo }, due);
             Assert.DoesNotContain(retriedJustNow, due);
         }
@@ -155,11 +160,11 @@ namespace Mailservice.Tests
             long last = Queue("MAIL_NO_OF_RETRY", "2");
             long other = Queue("MAIL_NO_OF_RETRY", "0");
 
-            Assert.Equal(new[] { last, sent, first }, m_Mail.FilterMaildetails("WHERE MAIL_NO_OF_RETRY=2").Rows.Cast<DataRow>().Select(r => (long)r["MAIL_ID"]));
+            Assert.Equal(new[] { last, sent, first }, Ids(m_Mail.FilterMaildetails("WHERE MAIL_NO_OF_RETRY=2")));
             m_Mail.DeleteFilteredRecord("WHERE MAIL_NO_OF_RETRY=2");
-            Assert.Equal(new[] { other, sent }, m_Mail.FilterMaildetails("").Rows.Cast<DataRow>().Select(r => (long)r["MAIL_ID"]));
+            Assert.Equal(new[] { other, sent }, Ids(m_Mail.FilterMaildetails("")));
             m_Mail.DeleteSingleMailRecord(other);
-            Assert.Equal(new[] { sent }, m_Mail.FilterMaildetails("").Rows.Cast<DataRow>().Select(r => (long)r["MAIL_ID"]));
+            Assert.Equal(new[] { sent }, Ids(m_Mail.FilterMaildetails("")));
         }
 
         [Fact]
