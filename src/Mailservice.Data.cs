@@ -58,6 +58,7 @@ namespace Mailservice
             catch (Exception ex)
             {
                 Logger.ErrorLog(ex);
+                throw;
             }
         }
 

@@ -114,7 +114,7 @@ namespace Mailservice.Tests
         public void AClaimedMailIsCompletedOrFailed()
         {
             long sent = Queue("MAIL_STATUS", "0");
-            long failed = Queue("MAIL_STATUS", "0");
+            long failed = Queue("MAIL_NO_OF_RETRY", "NULL");
             m_Mail.SetTempProcess(sent);
             Assert.Equal(1, m_Mail.GetCurrentActiveMailId(sent).Rows.Count);
             Assert.Equal(0, m_Mail.GetCurrentActiveMailId(failed).Rows.Count);
@@ -180,8 +180,10 @@ namespace Mailservice.Tests
         }
 
         [Fact]
-        public void AQueryOnAMissingTableRaisesSqlException()
+        public void ACommandOrQueryOnAMissingTableRaisesSqlException()
         {
+            m_Mail.CommandText = "UPDATE tblMissing SET MAIL_STATUS=1";
+            Assert.Throws<SqlException>(() => m_Mail.ExecuteNonQuery());
             Assert.Throws<SqlException>(() => m_Mail.ExecuteQuery("SELECT * FROM tblMissing"));
         }
     }

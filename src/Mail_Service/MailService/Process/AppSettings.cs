@@ -358,7 +358,7 @@ namespace Mailservice
                             if (dtread.Columns.Contains("IN_PORT_NUMBER"))
                             {
                                 int pn;
-                                if (dr[i]["IN_PORT_NUMBER"] == null || !int.TryParse((string)dr[i]["IN_PORT_NUMBER"], out pn) || pn == 0)
+                                if (dr[i]["IN_PORT_NUMBER"] == null || !int.TryParse(dr[i]["IN_PORT_NUMBER"].ToString(), out pn) || pn == 0)
                                 {
                                     SMTPSET.IN_PORT_NUMBER = 25;
                                 }
@@ -375,11 +375,11 @@ namespace Mailservice
                                 SMTPSET.IN_WEB_API_URL = dr[i]["IN_WEB_API_URL"].ToString();
                             if (dtread.Columns.Contains("IN_Custom_UserName"))
                             {
-                                SMTPSET.IN_CUSTOME_USERNAME = (string)dr[i]["IN_Custom_UserName"];
+                                SMTPSET.IN_CUSTOME_USERNAME = dr[i]["IN_Custom_UserName"].ToString();
                             }
                             if (dtread.Columns.Contains("IN_Custom_Password"))
                             {
-                                SMTPSET.IN_CUSTOME_PASSWORD = (string)dr[i]["IN_Custom_Password"];
+                                SMTPSET.IN_CUSTOME_PASSWORD = dr[i]["IN_Custom_Password"].ToString();
                             }
 
                             if (dtread.Columns.Contains("IN_SANS_SERVER_CODE"))

@@ -29,7 +29,7 @@ namespace Mailservice
         {
             try
             {
-                string sql = string.Format("UPDATE tblMail SET MAIL_STATUS=0,MAIL_TEMP_PROCESS=0,MAIL_NO_OF_RETRY =(MAIL_NO_OF_RETRY+1), LastProcessedDate =getdate() WHERE MAIL_ID={0}",p_intMid);
+                string sql = string.Format("UPDATE tblMail SET MAIL_STATUS=0,MAIL_TEMP_PROCESS=0,MAIL_NO_OF_RETRY =(isnull(MAIL_NO_OF_RETRY ,0)+1), LastProcessedDate =getdate() WHERE MAIL_ID={0}",p_intMid);
                 CommandText =sql;
                 this.ExecuteNonQuery();
             }
