@@ -67,8 +67,6 @@ namespace Mailservice
                 DYNAMIC_NOTIFICATION_FUNCTIONS = new List<DynamicAssemblyInfo>();
                 Db_Dsread.ReadXml(Application.StartupPath + "\\Mailsetup.xml");
 
-                dtread = new DataTable();
-
                 dtread = Db_Dsread.Tables[GLOBAL_SETTINGS];
 
 
@@ -269,19 +267,18 @@ namespace Mailservice
         {
             try
             {
-                dtread = new DataTable();
                 dtread = Db_Dsread.Tables[INSTANCE];
 
                 DataRow[] dr = dtread.Select("name = '" + EscapeFilterValue(Instance) + "'");
                 for (int i = 0; i < dr.Length; i++)
                 {
-                    m_strDb_Servername = (string)dr[i]["DB_SERVERNAME"].ToString();
-                    m_strDb_Name = (string)dr[i]["DB_NAME"].ToString();
-                    m_strDb_Username = (string)dr[i]["DB_USERNAME"].ToString();
-                    m_strDb_Password = (string)dr[i]["DB_PASSWORD"].ToString();
+                    m_strDb_Servername = dr[i]["DB_SERVERNAME"].ToString();
+                    m_strDb_Name = dr[i]["DB_NAME"].ToString();
+                    m_strDb_Username = dr[i]["DB_USERNAME"].ToString();
+                    m_strDb_Password = dr[i]["DB_PASSWORD"].ToString();
 
                     if (dtread.Columns.Contains("ATTACH_ARCHIEVE_PATH"))
-                        m_strAttachArchievePath = (string)dr[i]["ATTACH_ARCHIEVE_PATH"].ToString();
+                        m_strAttachArchievePath = dr[i]["ATTACH_ARCHIEVE_PATH"].ToString();
 
                 }
 
@@ -299,15 +296,14 @@ namespace Mailservice
             {
                 Logger.TraceLog("GetPushNotificationDetails Instance :" + Instance, "");
 
-                dtread = new DataTable();
                 dtread = Db_Dsread.Tables[INSTANCE];
 
                 DataRow[] dr = dtread.Select("name = '" + EscapeFilterValue(Instance) + "'");
                 for (int i = 0; i < dr.Length; i++)
                 {
                     Logger.TraceLog("GetPushNotificationDetails Data Table Count : " + Convert.ToString(dr.Length), "");
-                    push_CertificateName = (string)dr[i]["PUSH_CertificateName"].ToString();
-                    push_Password = (string)dr[i]["PUSH_Password"].ToString();
+                    push_CertificateName = dr[i]["PUSH_CertificateName"].ToString();
+                    push_Password = dr[i]["PUSH_Password"].ToString();
                 }
                 CertificateName = push_CertificateName;
                 return push_Password;
@@ -335,7 +331,6 @@ namespace Mailservice
             {
                 Logger.TraceLog("GetSMTPSettingsDetails Instance :" + Instance, "");
 
-                dtread = new DataTable();
                 dtread = Db_Dsread.Tables[INSTANCE];
 
                 if (dtread.Columns.Contains("IN_Smtp_ServerName"))
@@ -415,7 +410,7 @@ namespace Mailservice
             }
             catch (Exception e)
             {
-                Logger.TraceLog("Please Check The GetSMTPSettings Details   \n" + e.StackTrace.ToString(), "");
+                Logger.TraceLog("Please Check The GetSMTPSettings Details   \n" + e.StackTrace, "");
                 Logger.ErrorLog(e);
                 return SMTPSET;
             }
@@ -427,7 +422,6 @@ namespace Mailservice
             {
                 Logger.TraceLog("GetSMSSettingsDetails Instance :" + Instance, "");
 
-                dtread = new DataTable();
                 dtread = Db_Dsread.Tables[INSTANCE];
 
                 if (dtread.Columns.Contains("IN_Smtp_ServerName"))
