@@ -145,14 +145,14 @@ namespace Mailservice
                 {
                     SSL_ENABLED = false;
                 }
-                int pn1;
-                if (dtread.Rows[0]["PORT_NUMBER_INTERNAL"] == null || !int.TryParse((string)dtread.Rows[0]["PORT_NUMBER_INTERNAL"], out pn1) || pn1 == 0)
+                int pnInternal;
+                if (dtread.Rows[0]["PORT_NUMBER_INTERNAL"] == null || !int.TryParse((string)dtread.Rows[0]["PORT_NUMBER_INTERNAL"], out pnInternal) || pnInternal == 0)
                 {
                     PORT_NUMBER_INTERNAL = 25;
                 }
                 else
                 {
-                    PORT_NUMBER_INTERNAL = pn1;
+                    PORT_NUMBER_INTERNAL = pnInternal;
                 }
 
                 if (dtread.Rows[0]["SSL_ENABLED_INTERNAL"].ToString().ToUpper() == "TRUE")
@@ -185,17 +185,17 @@ namespace Mailservice
 
                     if (Db_Dsread.Tables.Contains("CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS"))
                     {
-                        DataTable dt1 = Db_Dsread.Tables["CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS"];
-                        if (dt1 != null && dt1.Rows.Count > 0)
+                        DataTable dtCustom = Db_Dsread.Tables["CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS"];
+                        if (dtCustom != null && dtCustom.Rows.Count > 0)
                         {
                             CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS = new DynamicAssemblyInfo();
-                            CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS.DLL_NAME = (string)dt1.Rows[0]["DLL_NAME"];
-                            CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS.CLASS_NAME = (string)dt1.Rows[0]["CLASS_NAME"];
-                            CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS.FUNCTION_NAME = (string)dt1.Rows[0]["FUNCTION_NAME"];
+                            CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS.DLL_NAME = (string)dtCustom.Rows[0]["DLL_NAME"];
+                            CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS.CLASS_NAME = (string)dtCustom.Rows[0]["CLASS_NAME"];
+                            CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS.FUNCTION_NAME = (string)dtCustom.Rows[0]["FUNCTION_NAME"];
 
-                            if (dt1.ChildRelations.Count > 0)
+                            if (dtCustom.ChildRelations.Count > 0)
                             {
-                                foreach (DataRow row in dt1.Rows[0].GetChildRows(dt1.ChildRelations[0].RelationName))
+                                foreach (DataRow row in dtCustom.Rows[0].GetChildRows(dtCustom.ChildRelations[0].RelationName))
                                 {
                                     CUSTOM_MAIL_NOTIFICATION_FUNCTION_SETTINGS.PARAMETERS.Add(row[0].ToString());
                                 }
