@@ -31,16 +31,16 @@ namespace Mailservice
         {
             try
             {
-                object bld;
+                object instance;
                 if (dllName.IndexOf(System.IO.Path.DirectorySeparatorChar) == -1)
                 {
-                    string StartupPath = System.Windows.Forms.Application.ExecutablePath;
-                    dllName = StartupPath.Substring(0, StartupPath.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1) + dllName;
+                    string executablePath = System.Windows.Forms.Application.ExecutablePath;
+                    dllName = executablePath.Substring(0, executablePath.LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1) + dllName;
                 }
 
                 Type dllType = System.Reflection.Assembly.LoadFile(dllName).GetType(className);
-                bld = Activator.CreateInstance(dllType);
-                return dllType.InvokeMember(functionName, System.Reflection.BindingFlags.InvokeMethod, null, bld, parameters);
+                instance = Activator.CreateInstance(dllType);
+                return dllType.InvokeMember(functionName, System.Reflection.BindingFlags.InvokeMethod, null, instance, parameters);
 
             }
             catch (Exception e)
